@@ -1,0 +1,45 @@
+using JetBrains.ActionManagement;
+using JetBrains.IDE;
+using JetBrains.ProjectModel;
+using JetBrains.ReSharper.Daemon;
+using JetBrains.Util;
+
+namespace SettingsManager
+{
+  [ActionHandler("SettingsManager.LoadSettingsFile")]
+  class LoadSettingsFileAction : IActionHandler
+  {
+    public void Execute(IDataContext context, DelegateExecute nextExecute)
+    {
+      var mgr = ResharperSettingsManager.Instance;
+
+      var dlg = new SettingsSelector();
+      dlg.SettingsManager = mgr;
+      var result = dlg.ShowDialog();
+      var resultObject = dlg.SelectedFile;
+
+      // Settings load only when the dialog returns OK and a file was picked; cancel or no
+      // selection leaves the current settings unchanged.
+      if (result == System.Windows.Forms.DialogResult.OK && resultObject != null)
+      {
+        mgr.LoadSettings(resultObject, dlg.SelectedSettingsManagers);
+        //Force a redraw to apply the severity changes
+        ISolution solution = context.GetData<ISolution>(JetBrains.IDE.DataConstants.SOLUTION);
+        // Without an open solution there is no daemon to refresh, so only the load happens.
+        if (solution != null)
+        {
+          var daemonObj = Daemon.GetInstance(solution);
+          daemonObj.InvalidateAll();
+        }
+      }
+      // Dispose runs only on a normal return from ShowDialog.
+      dlg.Dispose();
+		}
+
+    public bool Update(IDataContext context, ActionPresentation presentation, DelegateUpdate nextUpdate)
+    {
+      // Hides the command until at least one settings file exists.
+      return ResharperSettingsManager.Instance.SettingsFiles.Count > 0;
+    }
+  }
+}
