@@ -1,3 +1,4 @@
+using System.Linq;
 using JetBrains.ActionManagement;
 using JetBrains.IDE;
 using JetBrains.ProjectModel;
@@ -22,7 +23,7 @@ namespace SettingsManager
       // selection leaves the current settings unchanged.
       if (result == System.Windows.Forms.DialogResult.OK && resultObject != null)
       {
-        mgr.LoadSettings(resultObject, dlg.SelectedSettingsManagers);
+        resultObject.LoadResharperSettings(dlg.SelectedSettingsManagers);
         //Force a redraw to apply the severity changes
         ISolution solution = context.GetData<ISolution>(JetBrains.IDE.DataConstants.SOLUTION);
         // Without an open solution there is no daemon to refresh, so only the load happens.
@@ -39,7 +40,7 @@ namespace SettingsManager
     public bool Update(IDataContext context, ActionPresentation presentation, DelegateUpdate nextUpdate)
     {
       // Hides the command until at least one settings file exists.
-      return ResharperSettingsManager.Instance.SettingsFiles.Count > 0;
+      return ResharperSettingsManager.Instance.SettingsFiles.Any();
     }
   }
 }

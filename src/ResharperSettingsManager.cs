@@ -206,7 +206,7 @@ namespace SettingsManager
     /// </summary>
     public void Init()
     {
-      var highlightingComponentSettingsManager = new HighlightingSettingsManager();
+      var highlightingComponentSettingsManager = new ComponentSettingsManagers.HighlightingSettingsManager();
       this.AddComponentSettingsManager(highlightingComponentSettingsManager);
 
       var codeCleanupSettingsManager = new CodeCleanupSettingsManager();
@@ -268,12 +268,15 @@ namespace SettingsManager
       }
 
       // Each file is loaded as it is found; an exception from SettingsFile.Load stops the rebuild
-      // and leaves the list partly filled.
+      // and leaves the list partly filled. A file that Load rejects is left out of the list.
       var settingsFiles = Directory.GetFiles(this.SettingsFolderPath, Properties.Resources.SettingsFileExtensionFilter);
       foreach (var settingsFile in settingsFiles)
       {
         var file = SettingsFile.Load(settingsFile);
-        this._settingsFiles.Add(file);
+        if (file != null)
+        {
+          this._settingsFiles.Add(file);
+        }
       }
 
       if (this.SettingsFileListChanged != null)

@@ -5,7 +5,7 @@ using System.Windows.Forms;
 
 namespace SettingsManager
 {
-  public class SettingsFilesList : UserControl
+  internal class SettingsFilesList : UserControl
   {
     #region Implementation
 

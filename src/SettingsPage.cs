@@ -80,7 +80,7 @@ namespace SettingsManager {
 
 		public bool OnOk() {
 			// With no default file chosen, an empty string is stored rather than null.
-			_settingsManager.DefaultSettingsFile = _defaultSettingFileComboBox.SelectedFile != null ? _defaultSettingFileComboBox.SelectedFile.Path : string.Empty;
+			_settingsManager.DefaultSettingsFile = _defaultSettingFileComboBox.SelectedFile != null ? _defaultSettingFileComboBox.SelectedFile.Path.FullPath : string.Empty;
 			var instance = ResharperSettingsManager.Instance;
 			ConfigureSettingsManager(_settingsManager, instance);
 			if(CurrentSolution != null) {
@@ -119,8 +119,8 @@ namespace SettingsManager {
 			if(dialogResult != DialogResult.OK) {
 				return;
 			}
-			var settings = new SettingsFile(_saveSettingsFileDialog.FileName);
-			_settingsManager.SaveSettings(settings);
+			var settings = SettingsFile.Create(_saveSettingsFileDialog.FileName);
+			settings.SaveResharperSettings();
 			UpdateControls();
 		}
 
@@ -153,7 +153,7 @@ namespace SettingsManager {
 			}
 			// Remove is enabled only while a list item is selected, so SelectedItem is set here.
 			SettingsFile selectedSetting = _settingsListBox.SelectedItem;
-			File.Delete(selectedSetting.Path);
+			File.Delete(selectedSetting.Path.FullPath);
 			UpdateControls();
 		}
 
@@ -169,7 +169,7 @@ namespace SettingsManager {
 		}
 
 		void UpdateButtonClick(object sender, EventArgs e) {
-			_settingsManager.SaveSettings(_settingsListBox.SelectedItem);
+			_settingsListBox.SelectedItem.SaveResharperSettings();
 		}
 
 		void UpdateControls() {

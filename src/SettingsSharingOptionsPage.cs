@@ -250,11 +250,12 @@ namespace SettingsManager
         var settingsManager = SolutionSettingsManager.GetInstance(CurrentSolution);
         if (_enableSharingCheckBox.Checked)
         {
-          var file = new SharedSettingsFile(settingsManager.Solution) {AutoUpdateCommonSettings = _autoupdateSettingsCheckBox.Checked};
+          var file = SharedSettingsFile.Create(settingsManager.Solution);
+          file.AutoUpdateCommonSettings = _autoupdateSettingsCheckBox.Checked;
           if (_storedInAFileCheckBox.Checked)
           {
-            // The text is saved as shown, so it may be relative to the solution when Absolute path
-            // is unchecked.
+            // The text is saved as shown, so it may be relative to the solution's folder when
+            // Absolute path is unchecked.
             file.ExternalSettingsContainerFilePath = new FileSystemPath(_settingsFilePathTextBox.Text);
           }
           return settingsManager.EnableSettingsSharing(file);
@@ -354,7 +355,7 @@ namespace SettingsManager
     {
       // Reached only from content-panel controls, which UpdateControls shows only while a solution
       // is loaded.
-      var solutionFilePath = CurrentSolution.SolutionFilePath;
+      var solutionFilePath = CurrentSolution.SolutionFilePath.Directory;
       if (_absolutePathCheckBox.Checked)
       {
         var f = new FileSystemPath(_settingsFilePathTextBox.Text);
@@ -363,7 +364,7 @@ namespace SettingsManager
           return;
         }
 
-        // Relative text is combined with the solution file path.
+        // Relative text is combined with the solution's folder, as SharedSettingsFile resolves it.
         var absoluteFilePath = solutionFilePath.Combine(f);
         _settingsFilePathTextBox.Text = absoluteFilePath.FullPath;
         return;

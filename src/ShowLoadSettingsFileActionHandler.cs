@@ -1,3 +1,4 @@
+using System.Linq;
 using JetBrains.ActionManagement;
 using JetBrains.IDE;
 using JetBrains.ProjectModel;
@@ -48,7 +49,7 @@ namespace SettingsManager
 
                     // Runs even with no open solution; only the confirmation and the reanalysis
                     // depend on one.
-                    settingsManager.LoadSettings(selectedFile, selector.SelectedSettingsManagers);
+                    selectedFile.LoadResharperSettings(selector.SelectedSettingsManagers);
 
                     if (solution != null)
                     {
@@ -63,7 +64,7 @@ namespace SettingsManager
         public bool Update(IDataContext context, ActionPresentation presentation, DelegateUpdate nextUpdate)
         {
             // Zero saved files disables the action, so Execute never opens an empty selector.
-            return ResharperSettingsManager.Instance.SettingsFiles.Count > 0;
+            return ResharperSettingsManager.Instance.SettingsFiles.Any();
         }
     }
 }

@@ -9,6 +9,16 @@ using JetBrains.ProjectModel;
 
 namespace SettingsManager {
   /// <summary>
+  /// How the settings of the open solution are shared; it follows from the head of its shared chain.
+  /// </summary>
+  public enum SettingsSharingMode {
+    NotShared,
+    Shared,
+    SharedPerSolution,
+    UserPersonalData = NotShared
+  }
+
+  /// <summary>
   /// Per solution R# settings manager.
   /// </summary>
   [SolutionComponentImplementation]
@@ -66,6 +76,42 @@ namespace SettingsManager {
     internal SharedSettingsFile SharedSettingsFile { get; private set; }
 
     /// <summary>
+    /// Gets or sets the sharing mode: no shared file is NotShared, a global one Shared, the
+    /// solution's own file SharedPerSolution.
+    /// </summary>
+    internal SettingsSharingMode SettingsSharingMode {
+      get {
+        if (SharedSettingsFile == null) {
+          return SettingsSharingMode.NotShared;
+        }
+
+        return SharedSettingsFile.IsGlobal ? SettingsSharingMode.Shared : SettingsSharingMode.SharedPerSolution;
+      }
+
+      set {
+        if (value == SettingsSharingMode.NotShared) {
+          DisableSettingsSharing();
+          return;
+        }
+
+        string filePath = _solution.GetSettingsFilePath();
+        if (value == SettingsSharingMode.Shared) {
+          // The solution's own file would still head the chain, so it goes.
+          DeleteSolutionSettingsFile();
+          filePath = Path.Combine(_solution.SolutionFilePath.Directory.FullPath, SharedSettingsFile.GlobalSettingsFileName);
+        }
+
+        SharedSettingsFile file = File.Exists(filePath) ? SharedSettingsFile.Load(_solution, filePath) : SharedSettingsFile.Create(_solution, filePath);
+        if (file != null) {
+          EnableSettingsSharing(file);
+        }
+        else {
+          ReloadSettings();
+        }
+      }
+    }
+
+    /// <summary>
     /// Gets the solution.
     /// </summary>
     /// <value>
@@ -115,6 +161,43 @@ namespace SettingsManager {
       _commonSettingsAutoUpdateTimer.Dispose();
 
       DisableFileSystemMonitoring();
+    }
+
+    /// <summary>
+    /// Makes the file head the solution's shared chain: saves its options, and the current R#
+    /// settings when their container does not exist yet.
+    /// </summary>
+    /// <returns><c>false</c> when a save fails.</returns>
+    internal bool EnableSettingsSharing([NotNull] SharedSettingsFile file) {
+      DisableFileSystemMonitoring();
+
+      bool containerExists = File.Exists(file.ExternalSettingsContainerAbsoluteFilePath.FullPath);
+      bool result = file.SaveContents() && (containerExists || file.SaveResharperSettings(false));
+
+      ReloadSettings();
+      return result;
+    }
+
+    /// <summary>
+    /// Deletes the solution's own settings file; global files up the folder chain may serve other
+    /// solutions, so they stay.
+    /// </summary>
+    internal void DisableSettingsSharing() {
+      DeleteSolutionSettingsFile();
+      ReloadSettings();
+    }
+
+    /// <summary>
+    /// Saves the current R# settings into the shared chain, when there is one.
+    /// </summary>
+    internal void UpdateSharedSettingsFile() {
+      if (SharedSettingsFile == null) {
+        return;
+      }
+
+      DisableFileSystemMonitoring();
+      SharedSettingsFile.SaveResharperSettings();
+      EnableFileSystemMonitoring();
     }
 
     /// <summary>
@@ -257,6 +340,11 @@ namespace SettingsManager {
       fileSystemWatcher.Renamed += OnFileSystemChanged;
 
       _settingsFileWatchers.Add(fileSystemWatcher);
+    }
+
+    private void DeleteSolutionSettingsFile() {
+      DisableFileSystemMonitoring();
+      File.Delete(_solution.GetSettingsFilePath());
     }
 
     private void DisposeFileSystemWatcher([NotNull] FileSystemWatcher fileSystemWatcher) {
