@@ -54,7 +54,7 @@ namespace SettingsManager
     public event EventHandler SettingsAutoUpdateIntervalChanged;
 
     [UsedImplicitly]
-    [XmlExternalizable(false, SettingName = "DefaultSettingsFile")]
+    [XmlExternalizable("", SettingName = "DefaultSettingsFile")]
     public string DefaultSettingsFile { get; set; }
 
     /// <summary>

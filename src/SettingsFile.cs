@@ -22,7 +22,12 @@ namespace SettingsManager
         protected SettingsFile([NotNull] string filePath)
         {
             Path = new FileSystemPath(filePath);
-            Name = System.IO.Path.GetFileNameWithoutExtension(filePath);
+            // The settings file extension has a dot inside it, so the whole of it is taken off.
+            string fileName = System.IO.Path.GetFileName(filePath);
+            string extension = "." + Resources.SettingsFileExtension;
+            Name = fileName.EndsWith(extension, StringComparison.OrdinalIgnoreCase)
+                       ? fileName.Substring(0, fileName.Length - extension.Length)
+                       : System.IO.Path.GetFileNameWithoutExtension(filePath);
 
             SettingsManagers = ResharperSettingsManager.Instance.ComponentSettingsManagers;
             SettingsManagersOptions = new Dictionary<string, object>();

@@ -366,6 +366,11 @@ namespace SettingsManager {
         string globalSettingsFilePath = Path.Combine(directory.FullPath, SharedSettingsFile.GlobalSettingsFileName);
         if (File.Exists(globalSettingsFilePath)) {
           var settingsFile = SharedSettingsFile.Load(Solution, globalSettingsFilePath);
+          // A file that fails to load is left out, so the files around it stay joined.
+          if (settingsFile == null) {
+            continue;
+          }
+
           if (currentSettingsFile == null) {
             currentSettingsFile = settingsFile;
             firstSettingsFile = settingsFile;

@@ -92,7 +92,14 @@ namespace JetBrains.ReSharper.Daemon
 
     public HighlightingSettings Clone()
     {
-      var clone = (HighlightingSettings)MemberwiseClone();
+      var clone = new HighlightingSettings(_manager)
+      {
+        IdentifierHighlightingEnabled = IdentifierHighlightingEnabled,
+        AnalysisEnabled = AnalysisEnabled,
+        ShowAnalysisOptionsInActionList = ShowAnalysisOptionsInActionList,
+        ShowImportPopup = ShowImportPopup,
+        ValueAnalysisMode = ValueAnalysisMode
+      };
       foreach (var pair in _severities)
         clone._severities[pair.Key] = pair.Value;
       return clone;
