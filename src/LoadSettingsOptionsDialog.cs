@@ -14,6 +14,8 @@ namespace SettingsManager
 
     public LoadSettingsOptionsDialog()
     {
+      // Sized before the anchored controls are placed, so they keep their places.
+      ClientSize = new Size(304, 275);
       var okButton = new Button { Text = "&OK", DialogResult = DialogResult.OK, Location = new Point(136, 240), Anchor = AnchorStyles.Bottom | AnchorStyles.Right };
       var cancelButton = new Button { Text = "&Cancel", DialogResult = DialogResult.Cancel, Location = new Point(217, 240), Anchor = AnchorStyles.Bottom | AnchorStyles.Right };
       _settingsGroupsListBox.Location = new Point(12, 12);
@@ -24,7 +26,6 @@ namespace SettingsManager
       Controls.AddRange(new Control[] { _settingsGroupsListBox, okButton, cancelButton });
       AcceptButton = okButton;
       CancelButton = cancelButton;
-      ClientSize = new Size(304, 275);
       MinimizeBox = false;
       MaximizeBox = false;
       ShowInTaskbar = false;

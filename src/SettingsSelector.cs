@@ -15,6 +15,8 @@ namespace SettingsManager
 
     public SettingsSelector()
     {
+      // Sized before the anchored controls are placed, so they keep their places.
+      ClientSize = new Size(304, 311);
       var okButton = new Button { Text = "&OK", DialogResult = DialogResult.OK, Location = new Point(136, 276), Anchor = AnchorStyles.Bottom | AnchorStyles.Right };
       var cancelButton = new Button { Text = "&Cancel", DialogResult = DialogResult.Cancel, Location = new Point(217, 276), Anchor = AnchorStyles.Bottom | AnchorStyles.Right };
       _settingsFileComboBox.DropDownStyle = ComboBoxStyle.DropDownList;
@@ -29,7 +31,6 @@ namespace SettingsManager
       Controls.AddRange(new Control[] { _settingsFileComboBox, _settingsGroupsListBox, okButton, cancelButton });
       AcceptButton = okButton;
       CancelButton = cancelButton;
-      ClientSize = new Size(304, 311);
       MinimizeBox = false;
       MaximizeBox = false;
       ShowInTaskbar = false;

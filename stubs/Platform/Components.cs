@@ -190,7 +190,7 @@ namespace JetBrains.ReSharper.Psi.CodeAnnotations
 {
   /// <summary>The code annotation namespaces; plain XML.</summary>
   [ShellComponentImplementation]
-  public sealed class CodeAnnotationsCache : PlainXmlComponent, IShellComponent
+  public sealed class CodeAnnotationsCache : PlainXmlComponent, IXmlExternalizableShellComponent
   {
     public CodeAnnotationsCache()
       : base("CodeAnnotations")
