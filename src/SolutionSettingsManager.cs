@@ -89,7 +89,12 @@ namespace SettingsManager {
       }
 
       set {
+        // NotShared removes what the other two modes write: the solution's own file and the global
+        // file in the solution's folder. Global files further up the chain stay.
+        string globalFilePath = Path.Combine(_solution.SolutionFilePath.Directory.FullPath, SharedSettingsFile.GlobalSettingsFileName);
         if (value == SettingsSharingMode.NotShared) {
+          DisableFileSystemMonitoring();
+          File.Delete(globalFilePath);
           DisableSettingsSharing();
           return;
         }
@@ -98,7 +103,7 @@ namespace SettingsManager {
         if (value == SettingsSharingMode.Shared) {
           // The solution's own file would still head the chain, so it goes.
           DeleteSolutionSettingsFile();
-          filePath = Path.Combine(_solution.SolutionFilePath.Directory.FullPath, SharedSettingsFile.GlobalSettingsFileName);
+          filePath = globalFilePath;
         }
 
         SharedSettingsFile file = File.Exists(filePath) ? SharedSettingsFile.Load(_solution, filePath) : SharedSettingsFile.Create(_solution, filePath);

@@ -79,16 +79,17 @@ namespace SettingsManager.Tests
         }
 
         [Theory]
-        [InlineData(SettingsSharingMode.Shared, false, true)]
-        [InlineData(SettingsSharingMode.SharedPerSolution, true, false)]
-        [InlineData(SettingsSharingMode.NotShared, false, false)]
-        public void SharingModeGivesItsFilesAndReadsBack(SettingsSharingMode mode, bool solutionFile, bool globalFile)
+        [InlineData(SettingsSharingMode.SharedPerSolution, SettingsSharingMode.Shared, false, true)]
+        [InlineData(SettingsSharingMode.Shared, SettingsSharingMode.SharedPerSolution, true, true)]
+        [InlineData(SettingsSharingMode.SharedPerSolution, SettingsSharingMode.NotShared, false, false)]
+        [InlineData(SettingsSharingMode.Shared, SettingsSharingMode.NotShared, false, false)]
+        public void SharingModeGivesItsFilesAndReadsBack(SettingsSharingMode from, SettingsSharingMode mode, bool solutionFile, bool globalFile)
         {
             using (var env = new TestEnvironment())
             {
                 env.OpenSolution();
                 env.Highlighting.Settings.ValueAnalysisMode = ValueAnalysisMode.PESSIMISTIC;
-                env.SolutionSettings.SettingsSharingMode = SettingsSharingMode.SharedPerSolution;
+                env.SolutionSettings.SettingsSharingMode = from;
                 env.SolutionSettings.SettingsSharingMode = mode;
 
                 Assert.Equal(solutionFile, File.Exists(env.SolutionFile));
