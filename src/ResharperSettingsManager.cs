@@ -192,7 +192,10 @@ namespace SettingsManager
     {
       get
       {
-        return new List<SettingsFile>(this._settingsFiles);
+        lock (this._settingsFiles)
+        {
+          return new List<SettingsFile>(this._settingsFiles);
+        }
       }
     }
 
@@ -267,16 +270,24 @@ namespace SettingsManager
         return;
       }
 
-      // Each file is loaded as it is found; an exception from SettingsFile.Load stops the rebuild
-      // and leaves the list partly filled. A file that Load rejects is left out of the list.
+      // Each file is loaded as it is found; an exception from SettingsFile.Load stops the rebuild.
+      // A file that Load rejects is left out of the list. Watcher events can rebuild at the same
+      // time, so the list is swapped in whole, under a lock, and no file is listed twice.
+      var files = new List<SettingsFile>();
       var settingsFiles = Directory.GetFiles(this.SettingsFolderPath, Properties.Resources.SettingsFileExtensionFilter);
       foreach (var settingsFile in settingsFiles)
       {
         var file = SettingsFile.Load(settingsFile);
         if (file != null)
         {
-          this._settingsFiles.Add(file);
+          files.Add(file);
         }
+      }
+
+      lock (this._settingsFiles)
+      {
+        this._settingsFiles.Clear();
+        this._settingsFiles.AddRange(files);
       }
 
       if (this.SettingsFileListChanged != null)

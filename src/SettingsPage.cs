@@ -119,6 +119,8 @@ namespace SettingsManager {
 			if(dialogResult != DialogResult.OK) {
 				return;
 			}
+			// The dialog has already asked before overwriting, and Create refuses an existing file.
+			File.Delete(_saveSettingsFileDialog.FileName);
 			var settings = SettingsFile.Create(_saveSettingsFileDialog.FileName);
 			settings.SaveResharperSettings();
 			UpdateControls();

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
 using JetBrains.ActionManagement;
@@ -67,17 +68,26 @@ namespace SettingsManager.Tests
                         list.SelectedItem = comboBox.SelectedFile = copy.SettingsFiles.Single();
                         env.Highlighting.Settings.SetSeverity("UnusedVariable", Severity.ERROR);
                         Reflect.Click(page, "UpdateButtonClick");
+                        Assert.Equal("ERROR", TestEnvironment.Read(team, "//SeverityTable/UnusedVariable"));
+                        // Add onto the existing file, agreeing to overwrite it.
+                        env.Highlighting.Settings.SetSeverity("UnusedVariable", Severity.SUGGESTION);
+                        Reflect.Get<SaveFileDialog>(page, "_saveSettingsFileDialog").FileName = team;
+                        using (TestEnvironment.AcceptDialogs())
+                            Reflect.Click(page, "AddButtonClick");
+                        // Listed once when the folder's watcher events, which arrive together, have been handled.
+                        Thread.Sleep(1000);
+                        Assert.Equal(new[] { team }, copy.SettingsFiles.Select(f => f.Path.FullPath));
                         Reflect.Get<RadioButton>(page, "_sharedPerSolutionRadioButton").Checked = true;
 
                         Assert.True(page.OnOk());
                     }
                 }
 
-                Assert.Equal("ERROR", TestEnvironment.Read(team, "//SeverityTable/UnusedVariable"));
+                Assert.Equal("SUGGESTION", TestEnvironment.Read(team, "//SeverityTable/UnusedVariable"));
                 Assert.Equal(env.PersonalFolder, env.Manager.SettingsFolderPath);
                 Assert.Equal(team, env.Manager.DefaultSettingsFile);
                 Assert.Equal(SettingsSharingMode.SharedPerSolution, env.SolutionSettings.SettingsSharingMode);
-                Assert.Equal("ERROR", TestEnvironment.Read(env.SolutionFile, "//SeverityTable/UnusedVariable"));
+                Assert.Equal("SUGGESTION", TestEnvironment.Read(env.SolutionFile, "//SeverityTable/UnusedVariable"));
             }
         }
 

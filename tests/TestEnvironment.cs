@@ -177,6 +177,21 @@ namespace SettingsManager.Tests
             _shell = Shell.Start(typeof(ResharperSettingsManager).Assembly);
         }
 
+        /// <summary>While it lives, presses the default button of each file dialog or message box shown modally.</summary>
+        public static IDisposable AcceptDialogs()
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 200 };
+            timer.Tick += (sender, e) =>
+            {
+                var dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.AcceptButton != null);
+                // Pressed after the tick returns, as the box that it may open runs its own loop.
+                if (dialog != null)
+                    dialog.BeginInvoke(new Action(dialog.AcceptButton.PerformClick));
+            };
+            timer.Start();
+            return timer;
+        }
+
         public static bool WaitUntil(Func<bool> condition)
         {
             for (var waited = 0; !condition(); waited += 100)
