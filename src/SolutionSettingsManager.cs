@@ -432,21 +432,24 @@ namespace SettingsManager {
     }
 
     private bool UpdateCommonSettings() {
-      // If auto update is enabled then save settings into settings file.
-      if (SharedSettingsFile != null && SharedSettingsFile.AutoUpdateCommonSettings) {
-        // Watching is paused while saving so that the file this process writes does not set off a
-        // reload.
-        DisableFileSystemMonitoring();
+      // The timer's thread-pool thread takes the reloads' lock, as it rebuilds the same watchers.
+      lock (_syncRoot) {
+        // If auto update is enabled then save settings into settings file.
+        if (SharedSettingsFile != null && SharedSettingsFile.AutoUpdateCommonSettings) {
+          // Watching is paused while saving so that the file this process writes does not set off a
+          // reload.
+          DisableFileSystemMonitoring();
 
-        bool result = SharedSettingsFile.UpdateCommonResharperSettings();
+          bool result = SharedSettingsFile.UpdateCommonResharperSettings();
 
-        EnableFileSystemMonitoring();
+          EnableFileSystemMonitoring();
 
-        return result;
+          return result;
+        }
+
+        // Nothing to save counts as success.
+        return true;
       }
-
-      // Nothing to save counts as success.
-      return true;
     }
   }
 }

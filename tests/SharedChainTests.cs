@@ -1,4 +1,7 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using System.Windows.Forms;
 using JetBrains.Application;
 using JetBrains.ProjectModel;
@@ -132,6 +135,41 @@ namespace SettingsManager.Tests
 
                 var expected = autoUpdate ? new[] { "AB", "CD" } : new[] { "AB" };
                 Assert.Equal(expected, TestEnvironment.ReadAll(env.SolutionFile, "//Naming2/Abbreviation"));
+            }
+        }
+
+        [Fact]
+        public void CommonSettingsUpdateWaitsForAReloadOnAnotherThread()
+        {
+            using (var env = new TestEnvironment())
+            {
+                env.Write("team/sln/Foo.settings.xml", Xml.File(Xml.Sharing("AutoUpdateCommonSettings=\"True\""), "<CodeStyleSettings>" + Xml.Naming("AB") + "</CodeStyleSettings>"));
+                env.OpenSolution();
+                var manager = env.SolutionSettings;
+                var errors = new List<Exception>();
+                var deadline = DateTime.UtcNow.AddSeconds(2);
+
+                // BeforeSolutionClosed runs the auto-update timer's update; a watcher's event runs ReloadSettings.
+                var reloads = new Thread(() => Repeat(manager.ReloadSettings, deadline, errors));
+                reloads.Start();
+                Repeat(manager.BeforeSolutionClosed, deadline, errors);
+                reloads.Join();
+
+                Assert.Empty(errors);
+            }
+        }
+
+        private static void Repeat(Action action, DateTime deadline, List<Exception> errors)
+        {
+            try
+            {
+                while (DateTime.UtcNow < deadline)
+                    action();
+            }
+            catch (Exception exception)
+            {
+                lock (errors)
+                    errors.Add(exception);
             }
         }
     }
