@@ -319,15 +319,20 @@ namespace SettingsManager
       IEnumerable<ResharperComponentSettingsManager> resharperComponentSettingsManagers = settingsManagers.OfType<ResharperComponentSettingsManager>();
 
       // Code analysis is suspended while component settings are applied, then resumed and
-      // invalidated so everything is reanalysed with the new settings. An exception thrown in
-      // between leaves analysis suspended.
+      // invalidated so everything is reanalysed with the new settings, even when a manager throws.
       StopSolutionAnalysis();
-      var components = GetComponents();
-      LoadResharperSettings(resharperComponentSettingsManagers, elements, components, settingsManagersOptions);
+      try
+      {
+        var components = GetComponents();
+        LoadResharperSettings(resharperComponentSettingsManagers, elements, components, settingsManagersOptions);
 
-      var solutionComponents = GetSolutionComponents();
-      LoadResharperSettings(resharperComponentSettingsManagers, elements, solutionComponents, settingsManagersOptions);
-      StartSolutionAnalysis();
+        var solutionComponents = GetSolutionComponents();
+        LoadResharperSettings(resharperComponentSettingsManagers, elements, solutionComponents, settingsManagersOptions);
+      }
+      finally
+      {
+        StartSolutionAnalysis();
+      }
 
       // Custom managers run after analysis has been restarted because they are not tied to shell
       // or solution components.

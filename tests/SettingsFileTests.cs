@@ -71,6 +71,21 @@ namespace SettingsManager.Tests
             }
         }
 
+        [Fact]
+        public void GroupThatFailsToLoadShowsTheErrorAndLeavesAnalysisRunning()
+        {
+            using (var env = new TestEnvironment())
+            {
+                var solution = env.OpenSolution();
+                var path = env.Write("files/Typo.settings.xml", Xml.File(Xml.Sharing(), Xml.Severity("UnusedVariable", "EROR")));
+
+                Assert.False(SettingsFile.Load(path).LoadResharperSettings());
+
+                Assert.Contains("An error occurred while loading settings file.", Assert.Single(env.Messages));
+                Assert.False(Daemon.GetInstance(solution).Suspended);
+            }
+        }
+
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
