@@ -259,7 +259,11 @@ namespace SettingsManager
     /// </summary>
     internal void GetSettingsFiles()
     {
-      this._settingsFiles.Clear();
+      lock (this._settingsFiles)
+      {
+        this._settingsFiles.Clear();
+      }
+
       if (string.IsNullOrEmpty(this.SettingsFolderPath) || !Directory.Exists(this.SettingsFolderPath))
       {
         if (this.SettingsFileListChanged != null)

@@ -441,9 +441,8 @@ namespace SettingsManager
                         sharedSettingsNode[Resources.SettingsFileExcludedSettingsGroupsElementName];
                     if (excludedGroupsNode != null)
                     {
-                        // Foreach casts every child node to XmlElement, so a comment or text node
-                        // inside this element throws InvalidCastException and fails the load.
-                        foreach (XmlElement groupNode in excludedGroupsNode.ChildNodes)
+                        // A comment or text node inside this element is skipped.
+                        foreach (XmlElement groupNode in excludedGroupsNode.ChildNodes.OfType<XmlElement>())
                         {
                             if (groupNode.LocalName == Resources.SettingsFileExcludedSettingsGroupElementName)
                             {

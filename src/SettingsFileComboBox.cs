@@ -104,6 +104,9 @@ namespace SettingsManager
             {
                 components.Dispose();
             }
+            // The settings manager outlives this box, so its list-changed event lets go of it here.
+            if (disposing && _settingsManager != null)
+                _settingsManager.SettingsFileListChanged -= SettingsManagerSettingsFileListChanged;
             base.Dispose(disposing);
         }
 

@@ -123,6 +123,12 @@ namespace SettingsManager
         components.Dispose();
       }
 
+      // The settings manager outlives this control, so its list-changed event lets go of it here.
+      if (disposing && _settingsManager != null)
+      {
+        _settingsManager.SettingsFileListChanged -= SettingsManagerSettingsFileListChanged;
+      }
+
       base.Dispose(disposing);
     }
 

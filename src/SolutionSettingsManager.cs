@@ -145,7 +145,7 @@ namespace SettingsManager {
     /// Disables file system monitoring.
     /// </summary>
     public void DisableFileSystemMonitoring() {
-      // Watchers are only detached here, not disposed, and the list is cleared afterwards, so no
+      // Watchers are detached and disposed here, and the list is cleared afterwards, so no
       // watcher is kept around to fire again.
       foreach (FileSystemWatcher watcher in _settingsFileWatchers) {
         DisposeFileSystemWatcher(watcher);
@@ -358,6 +358,7 @@ namespace SettingsManager {
       fileSystemWatcher.Created -= OnFileSystemChanged;
       fileSystemWatcher.Deleted -= OnFileSystemChanged;
       fileSystemWatcher.Renamed -= OnFileSystemChanged;
+      fileSystemWatcher.Dispose();
     }
 
     [CanBeNull]
