@@ -577,7 +577,12 @@ namespace SettingsManager
       if (!isConfirmed)
         return;
 
+      // Monitoring stays off while the chain is written, so no reload reads a file half written.
+      DisableFileSystemMonitoring();
+
       bool result = file.SaveResharperSettings();
+
+      EnableFileSystemMonitoring();
 
       if (result)
         MessageBox.ShowInfo("The file was successfully updated.", "Success", Handle);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using JetBrains.Application;
@@ -75,9 +76,8 @@ namespace SettingsManager.Tests
                 Assert.Null(TestEnvironment.Read(env.SolutionFile, "//CodeCleanup"));
                 Assert.Equal("DO_NOT_SHOW", TestEnvironment.Read(global, "//SeverityTable/UnusedVariable"));
                 Assert.Equal(new[] { "Old", "New" }, TestEnvironment.ReadAll(global, "//CodeCleanup/Profile/@name"));
-                // Contains, not Equal: the save does not pause the solution's watchers, whose reload may read a half-written file.
-                Assert.Contains(env.Messages, m => m.StartsWith("Update selected settings?:"));
-                Assert.Contains(env.Messages, m => m.StartsWith("Success:"));
+                // The save pauses the solution's watchers, so no reload reads a file half written and shows an error.
+                Assert.Equal(new[] { "Update selected settings?", "Success" }, env.Messages.Select(m => m.Substring(0, m.IndexOf(':'))));
             }
         }
 
