@@ -12,18 +12,18 @@ namespace SettingsManager
   {
     public void Execute(IDataContext context, DelegateExecute nextExecute)
     {
-      var mgr = ResharperSettingsManager.Instance;
+      var settingsManager = ResharperSettingsManager.Instance;
 
-      var dlg = new SettingsSelector();
-      dlg.SettingsManager = mgr;
-      var result = dlg.ShowDialog();
-      var resultObject = dlg.SelectedFile;
+      var selector = new SettingsSelector();
+      selector.SettingsManager = settingsManager;
+      var result = selector.ShowDialog();
+      var selectedFile = selector.SelectedFile;
 
       // Settings load only when the dialog returns OK and a file was picked; cancel or no
       // selection leaves the current settings unchanged.
-      if (result == System.Windows.Forms.DialogResult.OK && resultObject != null)
+      if (result == System.Windows.Forms.DialogResult.OK && selectedFile != null)
       {
-        resultObject.LoadResharperSettings(dlg.SelectedSettingsManagers);
+        selectedFile.LoadResharperSettings(selector.SelectedSettingsManagers);
         //Force a redraw to apply the severity changes
         ISolution solution = context.GetData<ISolution>(JetBrains.IDE.DataConstants.SOLUTION);
         // Without an open solution there is no daemon to refresh, so only the load happens.
@@ -34,7 +34,7 @@ namespace SettingsManager
         }
       }
       // Dispose runs only on a normal return from ShowDialog.
-      dlg.Dispose();
+      selector.Dispose();
 		}
 
     public bool Update(IDataContext context, ActionPresentation presentation, DelegateUpdate nextUpdate)

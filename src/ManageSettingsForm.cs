@@ -37,7 +37,7 @@ namespace SettingsManager
     private ToolStripMenuItem _addSolutionSettingsMenuItem;
     private ToolStripMenuItem _addGlobalSettingsMenuItem;
     private FolderBrowserDialog _folderBrowserDialog;
-    private ToolStripButton _confiureButton;
+    private ToolStripButton _configureButton;
 
     private readonly IDataContext _dataContext;
 
@@ -136,7 +136,7 @@ namespace SettingsManager
       _saveButton = new ToolStripButton();
       _loadFileSplitButton = new ToolStripSplitButton();
       _loadAdvancedToolStripMenuItem = new ToolStripMenuItem();
-      _confiureButton = new ToolStripButton();
+      _configureButton = new ToolStripButton();
       _settingsFilesTree = new SettingsFilesTree();
       _folderBrowserDialog = new FolderBrowserDialog();
       _toolStrip.SuspendLayout();
@@ -159,7 +159,7 @@ namespace SettingsManager
       _toolStrip.Items.AddRange(new ToolStripItem[]
                                   {
                                     _addFileButton, _deleteFileButton, toolStripSeparator1, _saveButton,
-                                    _loadFileSplitButton, _confiureButton
+                                    _loadFileSplitButton, _configureButton
                                   });
       _toolStrip.Location = new Point(0, 0);
       _toolStrip.Name = "_toolStrip";
@@ -250,14 +250,14 @@ namespace SettingsManager
       _loadAdvancedToolStripMenuItem.ToolTipText = "Load specific R# settings from the selected file";
       _loadAdvancedToolStripMenuItem.Click += LoadAdvancedMenuItemClick;
       // 
-      // _confiureButton
+      // _configureButton
       // 
-      _confiureButton.Image = global::SettingsManager.Properties.Resources.ConfigureSettingsFile;
-      _confiureButton.ImageTransparentColor = Color.Magenta;
-      _confiureButton.Name = "_confiureButton";
-      _confiureButton.Size = new Size(80, 22);
-      _confiureButton.Text = "&Configure";
-      _confiureButton.Click += OnConfigureButtonClick;
+      _configureButton.Image = global::SettingsManager.Properties.Resources.ConfigureSettingsFile;
+      _configureButton.ImageTransparentColor = Color.Magenta;
+      _configureButton.Name = "_configureButton";
+      _configureButton.Size = new Size(80, 22);
+      _configureButton.Text = "&Configure";
+      _configureButton.Click += OnConfigureButtonClick;
       // 
       // _settingsFilesTree
       // 
@@ -602,7 +602,7 @@ namespace SettingsManager
       _deleteFileButton.Enabled = isSettingsFileSelected;
       _saveButton.Enabled = isSettingsFileSelected;
       _loadFileSplitButton.Enabled = isSettingsFileSelected;
-      _confiureButton.Enabled = isSettingsFileSelected;
+      _configureButton.Enabled = isSettingsFileSelected;
 
       _addFileButton.Enabled = _settingsManager != null;
       // Personal files can only be added when the personal settings folder is valid.

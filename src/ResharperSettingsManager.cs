@@ -558,9 +558,9 @@ namespace SettingsManager
       }
     }
 
-    private void AddComponentSettingsManager([NotNull] IComponentSettingsManager highlightingComponentSettingsManager)
+    private void AddComponentSettingsManager([NotNull] IComponentSettingsManager componentSettingsManager)
     {
-      this._componentSettingsManagers.Add(highlightingComponentSettingsManager);
+      this._componentSettingsManagers.Add(componentSettingsManager);
     }
 
     private void FileSystemChanged([NotNull] object sender, [NotNull] FileSystemEventArgs e)

@@ -434,7 +434,7 @@ namespace SettingsManager
                     }
 
                     // -- Excluded Settings Groups -----------------------------------
-                    var excludedeManagers = new List<IComponentSettingsManager>();
+                    var excludedManagers = new List<IComponentSettingsManager>();
                     IEnumerable<IComponentSettingsManager> allManagers =
                         ResharperSettingsManager.Instance.ComponentSettingsManagers;
                     XmlElement excludedGroupsNode =
@@ -456,14 +456,14 @@ namespace SettingsManager
                                         m => m.ComponentTagName == attribute.Value).FirstOrDefault();
                                     if (manager != null)
                                     {
-                                        excludedeManagers.Add(manager);
+                                        excludedManagers.Add(manager);
                                     }
                                 }
                             }
                         }
                         // Left unchanged when the element is absent, so every group stays
                         // included.
-                        SettingsManagers = allManagers.Where(m => !excludedeManagers.Contains(m));
+                        SettingsManagers = allManagers.Where(m => !excludedManagers.Contains(m));
                     }
 
                     // -- Optional component settings --------------------------------

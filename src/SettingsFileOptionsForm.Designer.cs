@@ -14,8 +14,8 @@ namespace SettingsManager
         Button _browseButton;
         TextBox _settingsFilePathTextBox;
         CheckBox _autoupdateSettingsCheckBox;
-        Label label5;
-        Label label2;
+        Label _generalOptionsLabel;
+        Label _storedSettingsLabel;
         SettingsGroupsCheckedListBox _settingsGroupsListBox;
         OpenFileDialog _openSettingsFileDialog;
         Button _createExternalFileButton;
@@ -42,8 +42,8 @@ namespace SettingsManager
             _browseButton = new Button();
             _settingsFilePathTextBox = new TextBox();
             _autoupdateSettingsCheckBox = new CheckBox();
-            label5 = new Label();
-            label2 = new Label();
+            _generalOptionsLabel = new Label();
+            _storedSettingsLabel = new Label();
             _openSettingsFileDialog = new OpenFileDialog();
             _createExternalFileButton = new Button();
             _saveFileDialog = new SaveFileDialog();
@@ -131,29 +131,29 @@ namespace SettingsManager
             _autoupdateSettingsCheckBox.UseVisualStyleBackColor = true;
             _autoupdateSettingsCheckBox.CheckedChanged += OnCheckBoxCheckedChanged;
             // 
-            // label5
+            // _generalOptionsLabel
             // 
-            label5.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
-            label5.AutoEllipsis = true;
-            label5.AutoSize = true;
-            label5.Font = new Font("Segoe UI", 12f, FontStyle.Bold, GraphicsUnit.World);
-            label5.Location = new Point(12, 9);
-            label5.Name = "label5";
-            label5.Size = new Size(97, 15);
-            label5.TabIndex = 46;
-            label5.Text = "General Options";
+            _generalOptionsLabel.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
+            _generalOptionsLabel.AutoEllipsis = true;
+            _generalOptionsLabel.AutoSize = true;
+            _generalOptionsLabel.Font = new Font("Segoe UI", 12f, FontStyle.Bold, GraphicsUnit.World);
+            _generalOptionsLabel.Location = new Point(12, 9);
+            _generalOptionsLabel.Name = "_generalOptionsLabel";
+            _generalOptionsLabel.Size = new Size(97, 15);
+            _generalOptionsLabel.TabIndex = 46;
+            _generalOptionsLabel.Text = "General Options";
             // 
-            // label2
+            // _storedSettingsLabel
             // 
-            label2.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
-            label2.AutoEllipsis = true;
-            label2.AutoSize = true;
-            label2.Font = new Font("Segoe UI", 12f, FontStyle.Bold, GraphicsUnit.World);
-            label2.Location = new Point(12, 158);
-            label2.Name = "label2";
-            label2.Size = new Size(156, 15);
-            label2.TabIndex = 47;
-            label2.Text = "Stored ReSharper Settings";
+            _storedSettingsLabel.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
+            _storedSettingsLabel.AutoEllipsis = true;
+            _storedSettingsLabel.AutoSize = true;
+            _storedSettingsLabel.Font = new Font("Segoe UI", 12f, FontStyle.Bold, GraphicsUnit.World);
+            _storedSettingsLabel.Location = new Point(12, 158);
+            _storedSettingsLabel.Name = "_storedSettingsLabel";
+            _storedSettingsLabel.Size = new Size(156, 15);
+            _storedSettingsLabel.TabIndex = 47;
+            _storedSettingsLabel.Text = "Stored ReSharper Settings";
             // 
             // _openSettingsFileDialog
             // 
@@ -223,8 +223,8 @@ namespace SettingsManager
             Controls.Add(_clearReadOnlyFlag);
             Controls.Add(_createExternalFileButton);
             Controls.Add(_settingsGroupsListBox);
-            Controls.Add(label2);
-            Controls.Add(label5);
+            Controls.Add(_storedSettingsLabel);
+            Controls.Add(_generalOptionsLabel);
             Controls.Add(_storedInAFileCheckBox);
             Controls.Add(_absolutePathCheckBox);
             Controls.Add(_browseButton);

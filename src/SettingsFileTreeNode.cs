@@ -76,17 +76,17 @@ namespace SettingsManager {
 
       // Every known component is listed; a green bullet marks one stored in this file and a gray
       // bullet one that is not.
-      foreach (IComponentSettingsManager componentSettingsStorage in ResharperSettingsManager.Instance.ComponentSettingsManagers.OrderBy(m => m.Name)) {
-        bool storedInFile = settingsFile.SettingsManagers.Contains(componentSettingsStorage);
+      foreach (IComponentSettingsManager componentSettingsManager in ResharperSettingsManager.Instance.ComponentSettingsManagers.OrderBy(m => m.Name)) {
+        bool storedInFile = settingsFile.SettingsManagers.Contains(componentSettingsManager);
         int imageIndex = storedInFile ? (int) ImageType.GreenBullet : (int) ImageType.GrayBullet;
 
-        text = componentSettingsStorage.Name;
+        text = componentSettingsManager.Name;
 
         if (sharedSettingsFile != null) {
           SharedSettingsFile parentSettingsFile = sharedSettingsFile.ParentSettingsFile;
           // Walk the parent chain to find the nearest ancestor that stores this component.
           while (parentSettingsFile != null) {
-            if (parentSettingsFile.SettingsManagers.Contains(componentSettingsStorage)) {
+            if (parentSettingsFile.SettingsManagers.Contains(componentSettingsManager)) {
               break;
             }
 

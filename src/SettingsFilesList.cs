@@ -33,9 +33,9 @@ namespace SettingsManager
           _listBox.Items.Add(SolutionSettingsManager.SharedSettingsFile);
         }
         var settingsFiles = _settingsManager.SettingsFiles;
-        foreach (var sf in settingsFiles)
+        foreach (var settingsFile in settingsFiles)
         {
-          _listBox.Items.Add(sf);
+          _listBox.Items.Add(settingsFile);
         }
       }
 

@@ -30,10 +30,10 @@ namespace SettingsManager {
 		public SettingsPage(IOptionsDialog optionsUI) {
 			_optionsUI = optionsUI;
 			InitializeComponent();
-			var instance = ResharperSettingsManager.Instance;
+			var resharperSettingsManager = ResharperSettingsManager.Instance;
 			_settingsManager = new ResharperSettingsManager();
 			_settingsManager.Init();
-			ConfigureSettingsManager(instance, _settingsManager);
+			ConfigureSettingsManager(resharperSettingsManager, _settingsManager);
 			// Assigning Text raises TextChanged, which writes the folder back to the copy and
 			// refreshes the dialog directory and button states.
 			_settingsFolderTextBox.Text = _settingsManager.SettingsFolderPath;
@@ -44,11 +44,11 @@ namespace SettingsManager {
 			// Without a solution the radio buttons keep the designer default, Not shared, and
 			// UpdateControls disables them.
 			if(CurrentSolution != null) {
-				var instance2 = SolutionSettingsManager.GetInstance(CurrentSolution);
-				if(instance2.SettingsSharingMode == SettingsSharingMode.SharedPerSolution) {
+				var solutionSettingsManager = SolutionSettingsManager.GetInstance(CurrentSolution);
+				if(solutionSettingsManager.SettingsSharingMode == SettingsSharingMode.SharedPerSolution) {
 					_sharedPerSolutionRadioButton.Checked = true;
 				}
-				if(instance2.SettingsSharingMode == SettingsSharingMode.Shared) {
+				if(solutionSettingsManager.SettingsSharingMode == SettingsSharingMode.Shared) {
 					_sharedRadioButton.Checked = true;
 				}
 			}
@@ -81,18 +81,18 @@ namespace SettingsManager {
 		public bool OnOk() {
 			// With no default file chosen, an empty string is stored rather than null.
 			_settingsManager.DefaultSettingsFile = _defaultSettingFileComboBox.SelectedFile != null ? _defaultSettingFileComboBox.SelectedFile.Path.FullPath : string.Empty;
-			var instance = ResharperSettingsManager.Instance;
-			ConfigureSettingsManager(_settingsManager, instance);
+			var resharperSettingsManager = ResharperSettingsManager.Instance;
+			ConfigureSettingsManager(_settingsManager, resharperSettingsManager);
 			if(CurrentSolution != null) {
-				var instance2 = SolutionSettingsManager.GetInstance(CurrentSolution);
+				var solutionSettingsManager = SolutionSettingsManager.GetInstance(CurrentSolution);
 				var settingsSharingMode = GetSettingsSharingMode();
 				// If the mode is unchanged, only the shared settings file is refreshed; otherwise
 				// the new mode is assigned instead.
-				if(instance2.SettingsSharingMode == settingsSharingMode) {
-					instance2.UpdateSharedSettingsFile();
+				if(solutionSettingsManager.SettingsSharingMode == settingsSharingMode) {
+					solutionSettingsManager.UpdateSharedSettingsFile();
 				}
 				else {
-					instance2.SettingsSharingMode = settingsSharingMode;
+					solutionSettingsManager.SettingsSharingMode = settingsSharingMode;
 				}
 			}
 			return true;

@@ -306,8 +306,8 @@ namespace SettingsManager
 
       if (_storedInAFileCheckBox.Checked)
       {
-        var dr = GetSettingsFilePath();
-        if (dr == DialogResult.OK)
+        var dialogResult = GetSettingsFilePath();
+        if (dialogResult == DialogResult.OK)
         {
           return;
         }
@@ -320,8 +320,8 @@ namespace SettingsManager
     private DialogResult GetSettingsFilePath()
     {
       // CheckFileExists is off, so a new, not yet existing settings file may be named.
-      var dr = _openSettingsFileDialog.ShowDialog();
-      if (dr == DialogResult.OK)
+      var dialogResult = _openSettingsFileDialog.ShowDialog();
+      if (dialogResult == DialogResult.OK)
       {
         _settingsFilePathTextBox.Text = _openSettingsFileDialog.FileName;
         // The dialog yields an absolute path; this converts it to a relative one unless Absolute
@@ -329,7 +329,7 @@ namespace SettingsManager
         UpdateSettingsFilePath();
       }
 
-      return dr;
+      return dialogResult;
     }
 
     private void UpdateControls()
@@ -355,23 +355,23 @@ namespace SettingsManager
     {
       // Reached only from content-panel controls, which UpdateControls shows only while a solution
       // is loaded.
-      var solutionFilePath = CurrentSolution.SolutionFilePath.Directory;
+      var solutionDirectory = CurrentSolution.SolutionFilePath.Directory;
       if (_absolutePathCheckBox.Checked)
       {
-        var f = new FileSystemPath(_settingsFilePathTextBox.Text);
-        if (f.IsAbsolute)
+        var filePath = new FileSystemPath(_settingsFilePathTextBox.Text);
+        if (filePath.IsAbsolute)
         {
           return;
         }
 
         // Relative text is combined with the solution's folder, as SharedSettingsFile resolves it.
-        var absoluteFilePath = solutionFilePath.Combine(f);
+        var absoluteFilePath = solutionDirectory.Combine(filePath);
         _settingsFilePathTextBox.Text = absoluteFilePath.FullPath;
         return;
       }
 
       var settingsFilePath = new FileSystemPath(_settingsFilePathTextBox.Text);
-      var relativeSettingsFilePath = settingsFilePath.ConvertToRelativePath(solutionFilePath);
+      var relativeSettingsFilePath = settingsFilePath.ConvertToRelativePath(solutionDirectory);
       _settingsFilePathTextBox.Text = relativeSettingsFilePath.FullPath;
     }
   }

@@ -33,12 +33,12 @@ namespace SettingsManager
                         // applies without asking.
                         if (solutionSettingsManager.SettingsSharingMode != SettingsSharingMode.UserPersonalData)
                         {
-                            bool doIt = JetBrains.Util.MessageBox.ShowYesNo(
+                            bool isConfirmed = JetBrains.Util.MessageBox.ShowYesNo(
 								"Are you sure you want to override the shared solution settings " +
 								"with the settings from the selected file?",
                                 "Override Shared Settings?", selector.Handle);
 
-                            if (!doIt)
+                            if (!isConfirmed)
                             {
                                 // Declining cancels the whole load, so nothing is applied and
                                 // analysis is not rerun.
