@@ -29,8 +29,7 @@ namespace SettingsManager
         // Without an open solution there is no daemon to refresh, so only the load happens.
         if (solution != null)
         {
-          var daemonObj = Daemon.GetInstance(solution);
-          daemonObj.InvalidateAll();
+          Daemon.GetInstance(solution).InvalidateAll();
         }
       }
       // Dispose runs only on a normal return from ShowDialog.

@@ -209,36 +209,25 @@ namespace SettingsManager
     /// </summary>
     public void Init()
     {
-      var highlightingComponentSettingsManager = new ComponentSettingsManagers.HighlightingSettingsManager();
-      this.AddComponentSettingsManager(highlightingComponentSettingsManager);
+      this.AddComponentSettingsManager(new ComponentSettingsManagers.HighlightingSettingsManager());
 
-      var codeCleanupSettingsManager = new CodeCleanupSettingsManager();
-      this.AddComponentSettingsManager(codeCleanupSettingsManager);
+      this.AddComponentSettingsManager(new CodeCleanupSettingsManager());
 
-      var introduceStringConstantSettingsManager =
-        new ResharperComponentSettingsManager("AgentJohnson.IntroduceStringConstant", "Agent Johnson Introduce String Constant Settings");
-      this.AddComponentSettingsManager(introduceStringConstantSettingsManager);
+      this.AddComponentSettingsManager(new ResharperComponentSettingsManager("AgentJohnson.IntroduceStringConstant", "Agent Johnson Introduce String Constant Settings"));
 
-      var agentJohnsonSettingsManager = new ResharperComponentSettingsManager("AgentJohnson", "Agent Johnson Settings");
-      this.AddComponentSettingsManager(agentJohnsonSettingsManager);
+      this.AddComponentSettingsManager(new ResharperComponentSettingsManager("AgentJohnson", "Agent Johnson Settings"));
 
-      var codeAnnotationsSettingsManager = new CodeAnnotationsSettingsManager();
-      this.AddComponentSettingsManager(codeAnnotationsSettingsManager);
+      this.AddComponentSettingsManager(new CodeAnnotationsSettingsManager());
 
-      var codeStyleSettingsManager = new CodeStyleSettingsManager();
-      this.AddComponentSettingsManager(codeStyleSettingsManager);
+      this.AddComponentSettingsManager(new CodeStyleSettingsManager());
 
-      var todoItemsSettingsManager = new TodoItemsSettingsManager();
-      this.AddComponentSettingsManager(todoItemsSettingsManager);
+      this.AddComponentSettingsManager(new TodoItemsSettingsManager());
 
-      var daemonSolutionSettingsManager = new ResharperComponentSettingsManager("Daemon.SolutionSettings", "Solution Files\\Folders Analysis Settings");
-      this.AddComponentSettingsManager(daemonSolutionSettingsManager);
+      this.AddComponentSettingsManager(new ResharperComponentSettingsManager("Daemon.SolutionSettings", "Solution Files\\Folders Analysis Settings"));
 
-      var templatesSettingsManager = new TemplatesSettingsManager();
-      this.AddComponentSettingsManager(templatesSettingsManager);
+      this.AddComponentSettingsManager(new TemplatesSettingsManager());
 
-      var productsVersionsSettingsManager = new ProductsVersionsSettingsManager();
-      this.AddComponentSettingsManager(productsVersionsSettingsManager);
+      this.AddComponentSettingsManager(new ProductsVersionsSettingsManager());
 
       this.GetSettingsFiles();
     }

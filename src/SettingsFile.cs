@@ -236,11 +236,8 @@ namespace SettingsManager
                     // Options for a group that is no longer included are dropped from the file.
                     foreach (var options in SettingsManagersOptions)
                     {
-                        // Copies the loop variable so the lambda below captures a per-iteration
-                        // value.
-                        var key = options;
                         IComponentSettingsManager manager =
-                            SettingsManagers.Where(m => m.ComponentTagName == key.Key).FirstOrDefault();
+                            SettingsManagers.Where(m => m.ComponentTagName == options.Key).FirstOrDefault();
                         if (manager != null)
                         {
                             XmlElement optionNode = document.CreateElement(options.Key);

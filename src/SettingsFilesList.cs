@@ -145,7 +145,7 @@ namespace SettingsManager
       // 
       // _listBox
       // 
-      _listBox.Anchor = ((AnchorStyles)((AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right)));
+      _listBox.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
       _listBox.FormattingEnabled = true;
       _listBox.Location = new Point(3, 3);
       _listBox.Name = "_listBox";

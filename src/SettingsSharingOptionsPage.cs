@@ -83,7 +83,7 @@ namespace SettingsManager
       // 
       // _absolutePathCheckBox
       // 
-      _absolutePathCheckBox.Anchor = ((AnchorStyles)((AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right)));
+      _absolutePathCheckBox.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
       _absolutePathCheckBox.AutoSize = true;
       _absolutePathCheckBox.Location = new Point(6, 73);
       _absolutePathCheckBox.Name = "_absolutePathCheckBox";
@@ -95,7 +95,7 @@ namespace SettingsManager
       // 
       // _browseButton
       // 
-      _browseButton.Anchor = ((AnchorStyles)((AnchorStyles.Top | AnchorStyles.Right)));
+      _browseButton.Anchor = AnchorStyles.Top | AnchorStyles.Right;
       _browseButton.Location = new Point(480, 47);
       _browseButton.Name = "_browseButton";
       _browseButton.Size = new Size(75, 24);
@@ -106,7 +106,7 @@ namespace SettingsManager
       // 
       // _settingsFilePathTextBox
       // 
-      _settingsFilePathTextBox.Anchor = ((AnchorStyles)((AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right)));
+      _settingsFilePathTextBox.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
       _settingsFilePathTextBox.Location = new Point(111, 48);
       _settingsFilePathTextBox.Name = "_settingsFilePathTextBox";
       _settingsFilePathTextBox.ReadOnly = true;
@@ -115,7 +115,7 @@ namespace SettingsManager
       // 
       // _autoupdateSettingsCheckBox
       // 
-      _autoupdateSettingsCheckBox.Anchor = ((AnchorStyles)((AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right)));
+      _autoupdateSettingsCheckBox.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
       _autoupdateSettingsCheckBox.AutoSize = true;
       _autoupdateSettingsCheckBox.Location = new Point(6, 27);
       _autoupdateSettingsCheckBox.Name = "_autoupdateSettingsCheckBox";
@@ -127,7 +127,7 @@ namespace SettingsManager
       // 
       // _enableSharingCheckBox
       // 
-      _enableSharingCheckBox.Anchor = ((AnchorStyles)((AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right)));
+      _enableSharingCheckBox.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
       _enableSharingCheckBox.AutoSize = true;
       _enableSharingCheckBox.Location = new Point(6, 3);
       _enableSharingCheckBox.Name = "_enableSharingCheckBox";
@@ -347,8 +347,8 @@ namespace SettingsManager
       _autoupdateSettingsCheckBox.Enabled = isSharingEnabled;
       _storedInAFileCheckBox.Enabled = isSharingEnabled;
       // Browse and Absolute path are usable only while sharing is on and a file is chosen.
-      _browseButton.Enabled = isSharingEnabled ? isStoredInAFile : false;
-      _absolutePathCheckBox.Enabled = isSharingEnabled ? isStoredInAFile : false;
+      _browseButton.Enabled = isSharingEnabled && isStoredInAFile;
+      _absolutePathCheckBox.Enabled = isSharingEnabled && isStoredInAFile;
     }
 
     private void UpdateSettingsFilePath()

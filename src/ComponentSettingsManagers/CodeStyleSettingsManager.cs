@@ -7,7 +7,6 @@ namespace SettingsManager.ComponentSettingsManagers {
     using JetBrains.ComponentModel;
     using JetBrains.ReSharper.Psi.CodeStyle;
     using JetBrains.ReSharper.Psi.Impl.CodeStyle;
-    using JetBrains.Util;
 
     /// <summary>
     /// Stores and restores the code style component; an update merges only abbreviations and custom
@@ -20,7 +19,7 @@ namespace SettingsManager.ComponentSettingsManagers {
         {
             var codeStyleSettingsManager = component as JetBrains.ReSharper.Psi.CodeStyle.CodeStyleSettingsManager;
             if (codeStyleSettingsManager != null) {
-                ((IXmlExternalizable)component).ReadFromXml(element);
+                component.ReadFromXml(element);
 
                 //Ensure that settings are reread from disk. This is particularly important for team code style setting
                 //which is sometimes not read correctly even after a complete ReSharper restart
@@ -35,7 +34,7 @@ namespace SettingsManager.ComponentSettingsManagers {
                 // file.
                 if (solutionCodeStyleSettings.Sharing.Value != CodeStyleSettingsSharing.ForceDoNotShareWithOtherProjectsAndUsers)
                 {
-                    ((IXmlExternalizableComponent)solutionCodeStyleSettings).ReadFromXml(element);
+                    solutionCodeStyleSettings.ReadFromXml(element);
                 }
             }
         }

@@ -38,7 +38,7 @@ namespace SettingsManager.ComponentSettingsManagers
             // 
             // _okButton
             // 
-            _okButton.Anchor = ((AnchorStyles)((AnchorStyles.Bottom | AnchorStyles.Right)));
+            _okButton.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
             _okButton.Location = new System.Drawing.Point(238, 83);
             _okButton.Name = "_okButton";
             _okButton.Size = new System.Drawing.Size(75, 23);
@@ -49,7 +49,7 @@ namespace SettingsManager.ComponentSettingsManagers
             // 
             // _cancelButton
             // 
-            _cancelButton.Anchor = ((AnchorStyles)((AnchorStyles.Bottom | AnchorStyles.Right)));
+            _cancelButton.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
             _cancelButton.DialogResult = DialogResult.Cancel;
             _cancelButton.Location = new System.Drawing.Point(319, 83);
             _cancelButton.Name = "_cancelButton";

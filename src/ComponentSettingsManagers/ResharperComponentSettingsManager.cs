@@ -2,7 +2,6 @@ using System;
 using System.Xml;
 using JetBrains.Annotations;
 using JetBrains.ComponentModel;
-using JetBrains.Util;
 
 namespace SettingsManager.ComponentSettingsManagers {
   /// <summary>
@@ -61,7 +60,7 @@ namespace SettingsManager.ComponentSettingsManagers {
     /// <param name="element">The element.</param>
     /// <param name="options">The options.</param>
     public virtual void LoadSettings([NotNull] IXmlExternalizableComponent component, [NotNull] XmlElement element, [CanBeNull] object options) {
-      ((IXmlExternalizable) component).ReadFromXml(element);
+      component.ReadFromXml(element);
     }
 
     /// <summary>
@@ -80,7 +79,7 @@ namespace SettingsManager.ComponentSettingsManagers {
     /// <param name="element">The element.</param>
     /// <param name="options">The options.</param>
     public virtual void SaveSettings([NotNull] IXmlExternalizableComponent component, [NotNull] XmlElement element, [CanBeNull] object options) {
-      ((IXmlExternalizable) component).WriteToXml(element);
+      component.WriteToXml(element);
     }
 
     public override string ToString() {
