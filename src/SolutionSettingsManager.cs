@@ -162,7 +162,7 @@ namespace SettingsManager {
       resharperSettingsManager.SettingsAutoUpdateIntervalChanged -= SettingsAutoUpdateIntervalChanged;
 
       // Stop the timer before disposing it so a tick cannot start an update during teardown.
-      _commonSettingsAutoUpdateTimer.Change(-1, -1);
+      _commonSettingsAutoUpdateTimer.Change(Timeout.Infinite, Timeout.Infinite);
       _commonSettingsAutoUpdateTimer.Dispose();
 
       DisableFileSystemMonitoring();
@@ -322,7 +322,7 @@ namespace SettingsManager {
         _commonSettingsAutoUpdateTimer.Change(interval, interval);
       }
       else {
-        _commonSettingsAutoUpdateTimer.Change(-1, -1);
+        _commonSettingsAutoUpdateTimer.Change(Timeout.Infinite, Timeout.Infinite);
       }
     }
 
