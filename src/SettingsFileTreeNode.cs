@@ -110,7 +110,7 @@ namespace SettingsManager {
     }
 
     [NotNull]
-    private TreeNode CreateInformationNode([NotNull] string text, SettingsFile settingsFile, [NotNull] TreeNode parentNode = null, int imageIndex = 5) {
+    private TreeNode CreateInformationNode([NotNull] string text, SettingsFile settingsFile, [CanBeNull] TreeNode parentNode = null, int imageIndex = 5) {
       var node = new TreeNode(text, imageIndex, imageIndex) {Tag = settingsFile};
       if (parentNode == null) {
         parentNode = this;

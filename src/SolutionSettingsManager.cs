@@ -326,7 +326,6 @@ namespace SettingsManager {
       }
     }
 
-    [NotNull]
     private void CreateFileSystemWatcher([NotNull] string path, [NotNull] string filter) {
       // Avoid duplicates.
       if (_settingsFileWatchers.Where(w => w.Filter == filter && w.Path == path).Any()) {

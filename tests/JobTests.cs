@@ -16,7 +16,7 @@ using Xunit;
 
 namespace SettingsManager.Tests
 {
-    /// <summary>One test for each job of JOBS.md, run from its start in the host stand-in.</summary>
+    /// <summary>One test for each job the plug-in offers, run from its start in the host stand-in.</summary>
     public class JobTests
     {
         [Fact]
